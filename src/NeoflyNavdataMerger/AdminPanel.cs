@@ -332,7 +332,7 @@ namespace NeoflyNavdataMerger
             tlpSourceFiles.Refresh();
         }
 
-        private void BrowseFile(Control targetControl)
+        internal static void BrowseFile(Control targetControl)
         {
             using (var ofd = new OpenFileDialog())
             {
