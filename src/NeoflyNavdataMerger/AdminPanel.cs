@@ -125,8 +125,10 @@ namespace NeoflyNavdataMerger
                             distinctVersions.Add(version);
                         }
 
-                        // When several rows share a tag, the last one down the table becomes that
-                        // base path.
+                        // Only a row whose file went into sources can be a base. When several
+                        // such rows share a tag, the last one down the table becomes that base
+                        // path.
+                        if (!sources.Any(s => s.FilePath == filePath)) continue;
                         if (version.Equals("2020", StringComparison.OrdinalIgnoreCase))
                         {
                             base2020Path = filePath;
@@ -138,7 +140,8 @@ namespace NeoflyNavdataMerger
                     }
                 }
 
-                // At least one row must be tagged 2020 or 2024, or there is no base to merge into.
+                // At least one existing file must be tagged 2020 or 2024, or there is no base to
+                // merge into.
                 if (base2020Path == null && base2024Path == null)
                 {
                     AppendStatus("❌ No base version selected. Please select a base version.");
