@@ -99,8 +99,6 @@ namespace NeoflyNavdataMerger
             {
                 adminPanel.ShowDialog(this);
             }
-            // The admin tool took over the merger's status box; give it back.
-            _merger.StatusTextBox = txtStatus;
         }
 
         private void button_MouseEnter(object sender, EventArgs e)
