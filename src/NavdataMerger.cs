@@ -123,10 +123,7 @@ public class NavdataMerger
         }
         catch (Exception ex)
         {
-            if (StatusTextBox != null)
-            {
-                MessageBox.Show($"Error loading admin settings: {ex.Message}", "Admin Settings Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-            }
+            MessageBox.Show($"Error loading admin settings: {ex.Message}", "Admin Settings Error", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
         }
     }
 
@@ -294,7 +291,7 @@ public class NavdataMerger
             var cleanPath = CreateCleanSubsetDatabase(baseSource.FilePath, baseSource.MsfsVersion);
             var apCount = MergeAirportTable(outputPath, cleanPath, baseSource.MsfsVersion);
             var ilsCount = MergeIlsTable(outputPath, cleanPath, baseSource.MsfsVersion);
-            stats[baseSource.MsfsVersion] = (apCount, ilsCount);
+            stats[baseSource.MsfsVersion] = stats.TryGetValue(baseSource.MsfsVersion, out var baseSoFar) ? (baseSoFar.Item1 + apCount, baseSoFar.Item2 + ilsCount) : (apCount, ilsCount);
             File.Delete(cleanPath);
         }
 
@@ -315,7 +312,7 @@ public class NavdataMerger
             int apsAdded = MergeAirportTable(outputPath, cleanAddon, addonSource.MsfsVersion);
             progressCallback?.Invoke($"Merging ils from {Path.GetFileName(addonSource.FilePath)}");
             int ilsAdded = MergeIlsTable(outputPath, cleanAddon, addonSource.MsfsVersion);
-            stats[addonSource.MsfsVersion] = (apsAdded, ilsAdded);
+            stats[addonSource.MsfsVersion] = stats.TryGetValue(addonSource.MsfsVersion, out var addonSoFar) ? (addonSoFar.Item1 + apsAdded, addonSoFar.Item2 + ilsAdded) : (apsAdded, ilsAdded);
 
             File.Delete(cleanAddon);
         }
@@ -334,7 +331,7 @@ public class NavdataMerger
             throw new ArgumentException("Both Neofly path and user navdata path must be provided.");
         }
 
-        if (!DoesTableHaveMsfsVersion(NeoflyPath, "airport") || !DoesTableHaveMsfsVersion(NeoflyPath, "ils"))
+        if (!DoesTableHaveMsfsVersion(neoflyPath, "airport") || !DoesTableHaveMsfsVersion(neoflyPath, "ils"))
         {
             throw new ArgumentException("NeoFly navdata is missing required data. Please ensure you have selected the correct NeoFly navdata.");
         }

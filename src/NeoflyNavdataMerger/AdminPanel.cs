@@ -119,8 +119,8 @@ namespace NeoflyNavdataMerger
                             sources.Add(new SourceEntry { FilePath = filePath, MsfsVersion = version });
                         }
 
-                        // This runs for every row, including rows whose file was skipped.
-                        if (!distinctVersions.Contains(version))
+                        // This runs for every row with a tag, including rows whose file was skipped.
+                        if (!string.IsNullOrWhiteSpace(version) && !distinctVersions.Contains(version))
                         {
                             distinctVersions.Add(version);
                         }

@@ -41,7 +41,7 @@ namespace NeoflyNavdataMerger
         /// <summary>
         /// async void handler: every failure becomes a status line, and the button stays disabled
         /// until the finally block. The fields are copied into the merger first, because
-        /// RunUserMerge checks NeoflyPath and SaveSettings saves the properties.
+        /// SaveSettings saves the properties.
         /// </summary>
         private async void btnMerge_Click(object sender, EventArgs e)
         {

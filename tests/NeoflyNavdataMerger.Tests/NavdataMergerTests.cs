@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using NeoflyNavdataMerger;
 using Xunit;
 
 /// <summary>
@@ -117,6 +120,21 @@ public class NavdataMergerTests : IDisposable
     }
 
     [Fact]
+    public void AdminPanel_RowWithMissingFileIsNoBase()
+    {
+        var merger = new NavdataMerger
+        {
+            AdminSources = new List<SourceEntry> { new SourceEntry { FilePath = Path.Combine(_dir, "missing.sqlite"), MsfsVersion = "2020" } },
+        };
+        using (var panel = new AdminPanel(merger))
+        {
+            typeof(AdminPanel).GetMethod("RunAdminMerge_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(panel, new object[] { null, EventArgs.Empty });
+
+            Assert.Contains("No base version selected", panel.Controls.Find("txtStatus", true)[0].Text);
+        }
+    }
+
+    [Fact]
     public void Settings_SourcesAndVersionTagsComeBackInANewMerger()
     {
         var merger = new NavdataMerger
@@ -169,7 +187,6 @@ public class NavdataMergerTests : IDisposable
 
         Assert.Throws<ArgumentException>(() => merger.RunUserMerge(host, " ", "2024"));
 
-        merger.NeoflyPath = base2024;
         Assert.Throws<ArgumentException>(() => merger.RunUserMerge(base2024, host, "2024"));
     }
 }
