@@ -4,7 +4,6 @@ using System.Data.SQLite;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Windows.Forms;
 using NeoflyNavdataMerger;
 using Xunit;
 
