@@ -776,10 +776,7 @@ public class NavdataMerger
         sb.Append($"CREATE TABLE {tableName} (");
         for (int i = 0; i < columns.Count; i++)
         {
-            var col = columns[i];
-            var n = col.name;
-            var t = col.type;
-            sb.Append($"{n} {t}");
+            sb.Append($"{columns[i].name} {columns[i].type}");
             if (i < columns.Count - 1) sb.Append(", ");
         }
         sb.Append($", {extraColumnDef});");

@@ -1,7 +1,3 @@
-using System.Windows.Forms;
-using System.Runtime.CompilerServices;
-using System.Data.SQLite;
-
 /// <summary>
 /// One navigation-data source: file location plus its simulator version.
 /// </summary>
